@@ -131,7 +131,7 @@ namespace ZalroNo.Wrapper
 				// Any exception thrown by a run handler is passed to the error event. Failures in
 				// the error or finally handlers are swallowed, so Execute never throws back to the
 				// COM client.
-				_Run();
+				_Run?.Invoke();
 			}
 			catch (Exception ex)
 			{
