@@ -19,7 +19,7 @@ namespace ZalroNo.Wrapper
 	#endregion
 
 
-	#region Funds
+	#region Interfaces
 
 	[Guid("291D1E2F-5DEC-47c7-B16E-5A7033A72155")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
