@@ -41,25 +41,7 @@ namespace CPHandler
         private void Init()
         {
             IConnectionPoint connectionPoint = null;
-            Guid guid = new Guid(new byte[16]
-			{
-				17,
-				244,
-				6,
-				109,
-				113,
-				248,
-				123,
-				68,
-				144,
-				100,
-				229,
-				46,
-				132,
-				104,
-				12,
-				73
-			});
+            Guid guid = typeof(__CQueueHandler).GUID;
             // The interface ID is fixed. The connection point the container returns for it is the
             // one that raises MessageReceived.
             m_ConnectionPointContainer.FindConnectionPoint(ref guid, out connectionPoint);
