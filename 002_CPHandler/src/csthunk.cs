@@ -40,12 +40,10 @@ namespace CPHandler
         private IConnectionPointContainer m_ConnectionPointContainer;
         private void Init()
         {
-            IConnectionPoint connectionPoint = null;
             Guid guid = typeof(__CQueueHandler).GUID;
             // The interface ID is fixed. The connection point the container returns for it is the
             // one that raises MessageReceived.
-            m_ConnectionPointContainer.FindConnectionPoint(ref guid, out connectionPoint);
-            m_ConnectionPoint = connectionPoint;
+            m_ConnectionPointContainer.FindConnectionPoint(ref guid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new ArrayList();
         }
 
@@ -61,11 +59,9 @@ namespace CPHandler
                     Init();
                 }
                 __CQueueHandler_SinkHelper sinkHelper = new __CQueueHandler_SinkHelper();
-                int pdwCookie = 0;
                 // Advise runs before the delegate is stored. If it throws, nothing is added to the
                 // list and no handler is attached.
-                m_ConnectionPoint.Advise(sinkHelper, out pdwCookie);
-                sinkHelper.m_dwCookie = pdwCookie;
+                m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                 sinkHelper.m_MessageReceivedDelegate = handler;
                 m_aEventSinkHelpers.Add(sinkHelper);
             }
